@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Security;
+using System.Globalization;
+using System.Threading;
+using System.Windows.Forms;
+namespace CDriveCleaner
+{
+    internal sealed class FileEntry
+    {
+        public string Path;
+        public long Size;
+        public DateTime Modified;
+    }
+
+    internal sealed class ScanResult
+    {
+        public readonly List<FileEntry> Files = new List<FileEntry>();
+        /// <summary>
+        /// Windows paths are case-insensitive, so the set compares them that way.
+        /// </summary>
+        public readonly HashSet<string> FailedDirectoryPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        public int SkippedDirectories;
+        public int SkippedReparseDirectories;
+        public int SkippedFiles;
+        public bool Cancelled;
+    }
+
+    internal sealed class ScanProgress
+    {
+        public int Count;
+        public long Checked;
+        public string CurrentDirectory;
+        /// <summary>
+        /// Set only when a file has just matched; throttled updates leave it null.
+        /// </summary>
+        public string Path;
+        public long Size;
+        public DateTime Modified;
+    }
+
+    internal static class FileClassifier
+    {
+        public static string Type(string path)
+        {
+            string e = Path.GetExtension(path).ToLowerInvariant();
+            if (e == ".exe" || e == ".dll" || e == ".sys") return "程序文件";
+            if (e == ".zip" || e == ".rar" || e == ".7z" || e == ".iso") return "压缩/镜像";
+            if (e == ".mp4" || e == ".mkv" || e == ".avi" || e == ".mov") return "视频";
+            if (e == ".vhd" || e == ".vhdx") return "虚拟磁盘";
+            // The lowercased extension is shown as is, including the dot; GetExtension gives an
+            // empty string when there is none.
+            return e.Length > 0 ? e : "无扩展名";
+        }
+
+        public static string Hint(string path)
+        {
+            string root = Path.GetPathRoot(path), name = Path.GetFileName(path);
+            // System names and folders are tested before program folders, and AppData before
+            // Users, because AppData sits under Users and would otherwise get the user-folder
+            // hint. With root "C:\", the prefixes become "C:\Windows\" and so on.
+            if (name.Equals("pagefile.sys",StringComparison.OrdinalIgnoreCase) || name.Equals("hiberfil.sys",StringComparison.OrdinalIgnoreCase) || name.Equals("swapfile.sys",StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "Windows\\",StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "System Volume Information\\",StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "Recovery\\",StringComparison.OrdinalIgnoreCase)) return "系统区域，先核实用途";
+            if (path.StartsWith(root + "Program Files\\",StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "Program Files (x86)\\",StringComparison.OrdinalIgnoreCase) || path.StartsWith(root + "ProgramData\\",StringComparison.OrdinalIgnoreCase) || path.IndexOf("\\AppData\\",StringComparison.OrdinalIgnoreCase) >= 0) return "程序区域，先核实用途";
+            if (path.StartsWith(root + "Users\\",StringComparison.OrdinalIgnoreCase)) return "用户目录，先核实用途";
+            return "位置未知，先核实用途";
+        }
+    }
+    internal sealed class DriveChoice
+    {
+        public string Root;
+        public override string ToString()
+        {
+            // Root must be non-empty. The drive letter is shown in upper case.
+            string name = char.ToUpperInvariant(Root[0]) + "盘";
+            // 1073741824 is 2^30, so 500107862016 bytes shows as "465.8 GB". TotalSize throws for
+            // a drive that is not ready, and then only the letter is shown.
+            try { return name + "  (" + (new DriveInfo(Root).TotalSize / 1073741824.0).ToString("0.0",CultureInfo.InvariantCulture) + " GB)"; }
+            catch (Exception) { return name; }
+        }
+    }
+    internal sealed class GradientPanel : Panel
+    {
+        /// <summary>
+        /// Replaces the default solid background fill with a horizontal gradient across the client
+        /// area.
+        /// </summary>
+        protected override void OnPaintBackground(PaintEventArgs e)
+        {
+            using (var wash = new System.Drawing.Drawing2D.LinearGradientBrush(ClientRectangle,System.Drawing.Color.FromArgb(248,252,255),System.Drawing.Color.FromArgb(229,242,255),System.Drawing.Drawing2D.LinearGradientMode.Horizontal))
+                e.Graphics.FillRectangle(wash,ClientRectangle);
+        }
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e); var g=e.Graphics; g.SmoothingMode=System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+            using (var ink=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(13,34,64)))
+            using (var muted=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(108,136,170)))
+            using (var title=new System.Drawing.Font("Microsoft YaHei UI",23f,System.Drawing.FontStyle.Bold))
+            using (var regular=new System.Drawing.Font("Microsoft YaHei UI",9f))
+            {
+                using (var tile=new System.Drawing.Drawing2D.GraphicsPath())
+                using (var shield=RoundedRectangle(new System.Drawing.Rectangle(26,26,103,103),24))
+                using (var tileBrush=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(224,240,255)))
+                using (var blue=new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.Rectangle(38,43,77,77),System.Drawing.Color.FromArgb(115,204,255),System.Drawing.Color.FromArgb(15,126,244),System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+                using (var line=new System.Drawing.Pen(System.Drawing.Color.FromArgb(210,232,255),2f))
+                using (var pin=RoundedRectangle(new System.Drawing.Rectangle(43,99,67,16),8))
+                using (var check=new System.Drawing.SolidBrush(System.Drawing.Color.White))
+                using (var accent=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0,111,232)))
+                {
+                    g.FillPath(tileBrush,shield);
+                    tile.StartFigure(); tile.AddBezier(55,43,52,43,50,45,49,49); tile.AddLine(49,49,38,96); tile.AddBezier(38,96,35,108,41,119,52,119); tile.AddLine(52,119,101,119); tile.AddBezier(101,119,112,119,117,109,114,98); tile.AddLine(114,98,102,49); tile.AddBezier(102,49,101,45,98,43,94,43); tile.CloseFigure();
+                    g.FillPath(blue,tile); g.DrawPath(line,tile);
+                    g.FillPath(check,pin); g.FillEllipse(accent,91,104,6,6); g.FillEllipse(accent,101,104,6,6);
+                }
+                g.DrawString("C 盘大文件查找器",title,ink,150,35);
+                // Below 1250 pixels of width, the shorter subtitle is drawn.
+                g.DrawString(ClientSize.Width<1250?"扫描磁盘中的大文件":"扫描磁盘中的大文件，查看位置并核实用途",regular,muted,153,91);
+            }
+        }
+        /// <summary>
+        /// The radius must be at most half the shorter side, or the corner arcs overlap. The caller
+        /// disposes the returned path.
+        /// </summary>
+        static System.Drawing.Drawing2D.GraphicsPath RoundedRectangle(System.Drawing.Rectangle rect,int radius)
+        {
+            var path=new System.Drawing.Drawing2D.GraphicsPath(); int diameter=radius*2;
+            path.AddArc(rect.Left,rect.Top,diameter,diameter,180,90); path.AddArc(rect.Right-diameter,rect.Top,diameter,diameter,270,90);
+            path.AddArc(rect.Right-diameter,rect.Bottom-diameter,diameter,diameter,0,90); path.AddArc(rect.Left,rect.Bottom-diameter,diameter,diameter,90,90); path.CloseFigure(); return path;
+        }
+    }
+    internal static class DiskUsageColor
+    {
+        public static System.Drawing.Color ForPercent(int percent)
+        {
+            // Below 70 percent uses the first color, 70 to 89 the second, and 90 and above the
+            // third.
+            if (percent < 70) return System.Drawing.Color.FromArgb(39,181,110);
+            if (percent < 90) return System.Drawing.Color.FromArgb(51,151,255);
+            return System.Drawing.Color.FromArgb(235,77,77);
+        }
+    }
+    internal static class Scanner
+    {
+        static void MarkFailedDirectory(ScanResult result, string dir)
+        {
+            // The set keeps the count per directory: a directory that fails both subdirectory and
+            // file enumeration is counted once.
+            if (result.FailedDirectoryPaths.Add(dir)) result.SkippedDirectories++;
+        }
+        public static ScanResult Scan(string root, long threshold, CancellationToken cancellation, IProgress<ScanProgress> progress)
+        {
+            var result = new ScanResult();
+            var directories = new Stack<string>();
+            var watch = Stopwatch.StartNew();
+            // Starting at -250 makes the first popped directory report at once, since 0 - (-250)
+            // reaches the 250 ms gap.
+            long lastReport = -250;
+            long checkedFiles = 0;
+            directories.Push(root);
+
+            while (directories.Count > 0)
+            {
+                if (cancellation.IsCancellationRequested) { result.Cancelled = true; break; }
+                string dir = directories.Pop();
+                if (progress != null && watch.ElapsedMilliseconds - lastReport >= 250)
+                {
+                    progress.Report(new ScanProgress { Count = result.Files.Count, Checked = checkedFiles, CurrentDirectory = dir });
+                    lastReport = watch.ElapsedMilliseconds;
+                }
+
+                try
+                {
+                    // Junctions and symbolic links are skipped rather than followed, so a link
+                    // back up the tree cannot loop forever and linked content is not counted
+                    // twice. A reparse-point root yields an empty result.
+                    if ((File.GetAttributes(dir) & FileAttributes.ReparsePoint) != 0) { result.SkippedReparseDirectories++; continue; }
+                }
+                catch (IOException) { MarkFailedDirectory(result, dir); continue; }
+                catch (UnauthorizedAccessException) { MarkFailedDirectory(result, dir); continue; }
+                catch (SecurityException) { MarkFailedDirectory(result, dir); continue; }
+
+                // A failure here still lets the files of the same directory be tried below,
+                // because each enumeration has its own try.
+                try { foreach (string child in Directory.EnumerateDirectories(dir)) directories.Push(child); }
+                catch (IOException) { MarkFailedDirectory(result, dir); }
+                catch (UnauthorizedAccessException) { MarkFailedDirectory(result, dir); }
+                catch (SecurityException) { MarkFailedDirectory(result, dir); }
+
+                try
+                {
+                    foreach (string file in Directory.EnumerateFiles(dir))
+                    {
+                        // This break leaves only the file loop; the check at the top of the outer
+                        // loop then stops the walk. The partial list is still sorted and returned.
+                        if (cancellation.IsCancellationRequested) { result.Cancelled = true; break; }
+                        checkedFiles++;
+                        try
+                        {
+                        var info = new FileInfo(file);
+                        // Only sizes strictly above the threshold count, so a file exactly at the
+                        // threshold is left out.
+                        if ((info.Attributes & FileAttributes.ReparsePoint) == 0 && info.Length > threshold)
+                        {
+                            result.Files.Add(new FileEntry { Path = file, Size = info.Length, Modified = info.LastWriteTime });
+                            if (progress != null) progress.Report(new ScanProgress { Count = result.Files.Count, Checked = checkedFiles, CurrentDirectory = dir, Path = file, Size = info.Length, Modified = info.LastWriteTime });
+                            // Every match is reported at once and restarts the 250 ms throttle, so
+                            // plain updates resume only after a quiet gap.
+                            lastReport = watch.ElapsedMilliseconds;
+                        }
+                        }
+                        catch (IOException) { result.SkippedFiles++; }
+                        catch (UnauthorizedAccessException) { result.SkippedFiles++; }
+                        catch (SecurityException) { result.SkippedFiles++; }
+                        if (progress != null && watch.ElapsedMilliseconds - lastReport >= 250)
+                        {
+                            progress.Report(new ScanProgress { Count = result.Files.Count, Checked = checkedFiles, CurrentDirectory = dir });
+                            lastReport = watch.ElapsedMilliseconds;
+                        }
+                    }
+                }
+                catch (IOException) { MarkFailedDirectory(result, dir); }
+                catch (UnauthorizedAccessException) { MarkFailedDirectory(result, dir); }
+                catch (SecurityException) { MarkFailedDirectory(result, dir); }
+            }
+
+            // Largest first. List.Sort is not stable, so files of equal size may come out in any
+            // order.
+            result.Files.Sort(delegate(FileEntry a, FileEntry b) { return b.Size.CompareTo(a.Size); });
+            // Path stays null in this last report, so the dialog keeps showing the last match
+            // found.
+            if (progress != null) progress.Report(new ScanProgress { Count = result.Files.Count, Checked = checkedFiles, CurrentDirectory = root });
+            return result;
+        }
+    }
+    internal sealed class ScanDialog : Form
+    {
+        readonly Label count,checkedLabel,directoryLabel,elapsedLabel,pathLabel,sizeLabel;
+        readonly ToolTip pathTip = new ToolTip();
+        readonly Button cancel;
+        readonly ProgressBar activity;
+        readonly System.Windows.Forms.Timer clock;
+        readonly Stopwatch watch = new Stopwatch();
+        long checkedFiles;
+        public event EventHandler CancelRequested;
+        public ScanDialog(string driveName, decimal mb)
+        {
+            // With the control box hidden, the cancel button is the only way out of the dialog.
+            Text="正在扫描"; Font=new System.Drawing.Font("Microsoft YaHei UI",9); ClientSize=new System.Drawing.Size(520,286); FormBorderStyle=FormBorderStyle.FixedDialog; StartPosition=FormStartPosition.CenterParent; MaximizeBox=false; MinimizeBox=false; ControlBox=false;
+            Controls.Add(new Label{ Text="全力扫描文件中，请等待......",Font=new System.Drawing.Font("Microsoft YaHei UI",12,System.Drawing.FontStyle.Bold),Location=new System.Drawing.Point(22,17),AutoSize=true});
+            Controls.Add(new Label{ Text=driveName+" · 大于 "+mb+" MB",Location=new System.Drawing.Point(24,54),AutoSize=true});
+            activity=new ProgressBar{ Location=new System.Drawing.Point(24,82),Size=new System.Drawing.Size(472,16),Style=ProgressBarStyle.Marquee,MarqueeAnimationSpeed=25}; Controls.Add(activity);
+            count=new Label{ Text="已找到 0 个文件",Location=new System.Drawing.Point(24,109),Size=new System.Drawing.Size(470,25)}; Controls.Add(count);
+            checkedLabel=new Label{ Text="已检查 0 个文件",Location=new System.Drawing.Point(24,135),Size=new System.Drawing.Size(220,24)}; Controls.Add(checkedLabel);
+            elapsedLabel=new Label{Text="用时 00:00:00",Location=new System.Drawing.Point(310,135),Size=new System.Drawing.Size(186,24)}; Controls.Add(elapsedLabel);
+            directoryLabel=new Label{ Text="当前目录：等待扫描…",Location=new System.Drawing.Point(24,162),Size=new System.Drawing.Size(472,24),AutoEllipsis=true}; Controls.Add(directoryLabel);
+            pathLabel=new Label{ Text="最近找到：等待结果…",Location=new System.Drawing.Point(24,190),Size=new System.Drawing.Size(472,24),AutoEllipsis=true}; Controls.Add(pathLabel);
+            sizeLabel=new Label{ Text="大小：—",Location=new System.Drawing.Point(24,217),Size=new System.Drawing.Size(350,24)}; Controls.Add(sizeLabel);
+            // The button disables itself so that repeated clicks raise CancelRequested only once.
+            cancel=new Button{Text="取消",Location=new System.Drawing.Point(410,244),Size=new System.Drawing.Size(86,30)}; cancel.Click+=delegate{ cancel.Enabled=false; cancel.Text="取消中"; if(CancelRequested!=null) CancelRequested(this,EventArgs.Empty); }; Controls.Add(cancel);
+            clock=new System.Windows.Forms.Timer(); clock.Interval=1000; clock.Tick+=delegate{ elapsedLabel.Text="用时 "+watch.Elapsed.ToString("hh\\:mm\\:ss"); };
+            // Timing starts when the dialog is first shown, not when it is constructed. The timer
+            // and tooltip are released on disposal.
+            Shown+=delegate{ watch.Start(); clock.Start(); }; Disposed+=delegate{ clock.Stop(); clock.Dispose(); pathTip.Dispose(); };
+        }
+        public void SetProgress(ScanProgress value)
+        {
+            // Reports can still arrive after the dialog has closed; they are dropped.
+            if (IsDisposed) return;
+            count.Text="已找到 "+value.Count+" 个文件"; checkedFiles=value.Checked; checkedLabel.Text="已检查 "+checkedFiles.ToString("N0")+" 个文件"; directoryLabel.Text="当前目录："+value.CurrentDirectory; pathTip.SetToolTip(directoryLabel,value.CurrentDirectory);
+            // 1048576 is 2^20; for example, 1572864 bytes shows as "1.5 MB". The invariant culture
+            // keeps a dot as the decimal separator.
+            if(value.Path!=null){ pathLabel.Text="最近找到："+value.Path; pathTip.SetToolTip(pathLabel,value.Path); sizeLabel.Text="大小："+(value.Size/1048576.0).ToString("0.0",CultureInfo.InvariantCulture)+" MB"; }
+        }
+    }
+}
