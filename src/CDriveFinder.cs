@@ -5,6 +5,7 @@ using System.IO;
 using System.Security;
 using System.Globalization;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 namespace CDriveCleaner
 {
@@ -271,6 +272,71 @@ namespace CDriveCleaner
             // 1048576 is 2^20; for example, 1572864 bytes shows as "1.5 MB". The invariant culture
             // keeps a dot as the decimal separator.
             if(value.Path!=null){ pathLabel.Text="最近找到："+value.Path; pathTip.SetToolTip(pathLabel,value.Path); sizeLabel.Text="大小："+(value.Size/1048576.0).ToString("0.0",CultureInfo.InvariantCulture)+" MB"; }
+        }
+    }
+    internal sealed class MainForm : Form
+    {
+        internal readonly ComboBox drives;
+        internal readonly Label usage,status;
+        internal readonly NumericUpDown size;
+        internal readonly Button scan;
+        internal readonly ListView list;
+        public MainForm()
+        {
+            Text="C 盘大文件查找器"; Font=new System.Drawing.Font("Microsoft YaHei UI",9); ClientSize=new System.Drawing.Size(1100,660); StartPosition=FormStartPosition.CenterScreen;
+            list=new ListView{ Dock=DockStyle.Fill,View=View.Details,FullRowSelect=true,GridLines=true}; list.Columns.Add("路径",520); list.Columns.Add("大小 (MB)",90,HorizontalAlignment.Right); list.Columns.Add("修改时间",130); list.Columns.Add("类型",90); list.Columns.Add("提示",200); Controls.Add(list);
+            status=new Label{ Text="选择磁盘和大小后开始扫描",Dock=DockStyle.Bottom,Height=28,TextAlign=System.Drawing.ContentAlignment.MiddleLeft,Padding=new Padding(8,0,0,0)}; Controls.Add(status);
+            var bar=new Panel{ Dock=DockStyle.Top,Height=48}; Controls.Add(bar);
+            bar.Controls.Add(new Label{ Text="磁盘",Location=new System.Drawing.Point(24,15),AutoSize=true});
+            drives=new ComboBox{ DropDownStyle=ComboBoxStyle.DropDownList,Location=new System.Drawing.Point(64,11),Size=new System.Drawing.Size(200,25)}; bar.Controls.Add(drives);
+            usage=new Label{ Location=new System.Drawing.Point(276,15),Size=new System.Drawing.Size(110,22),Font=new System.Drawing.Font("Microsoft YaHei UI",9,System.Drawing.FontStyle.Bold)}; bar.Controls.Add(usage);
+            bar.Controls.Add(new Label{ Text="大于",Location=new System.Drawing.Point(400,15),AutoSize=true});
+            size=new NumericUpDown{ Maximum=1048576,Value=500,Location=new System.Drawing.Point(440,11),Size=new System.Drawing.Size(90,25)}; bar.Controls.Add(size);
+            bar.Controls.Add(new Label{ Text="MB",Location=new System.Drawing.Point(536,15),AutoSize=true});
+            scan=new Button{ Text="开始扫描",Location=new System.Drawing.Point(580,9),Size=new System.Drawing.Size(96,30)}; scan.Click+=delegate{ Scan(); }; bar.Controls.Add(scan);
+            Controls.Add(new GradientPanel{ Dock=DockStyle.Top,Height=150});
+            drives.SelectedIndexChanged+=delegate{ ShowUsage(); };
+            foreach (DriveInfo d in DriveInfo.GetDrives()) if (d.DriveType==DriveType.Fixed) drives.Items.Add(new DriveChoice{ Root=d.Name });
+            foreach (DriveChoice c in drives.Items) if (c.Root.Equals("C:\\",StringComparison.OrdinalIgnoreCase)) drives.SelectedItem=c;
+            if (drives.SelectedIndex<0 && drives.Items.Count>0) drives.SelectedIndex=0;
+        }
+        void ShowUsage()
+        {
+            // A drive that is not ready shows no percent.
+            usage.Text=""; var d=new DriveInfo(((DriveChoice)drives.SelectedItem).Root); if (!d.IsReady) return;
+            int percent=(int)((d.TotalSize-d.TotalFreeSpace)*100/d.TotalSize);
+            usage.Text="已用 "+percent+"%"; usage.ForeColor=DiskUsageColor.ForPercent(percent);
+        }
+        void Scan()
+        {
+            var choice=drives.SelectedItem as DriveChoice; if (choice==null) return;
+            decimal mb=size.Value; Task<ScanResult> work=null;
+            using (var cancellation=new CancellationTokenSource())
+            using (var dialog=new ScanDialog(choice.ToString(),mb))
+            {
+                var progress=new Progress<ScanProgress>(dialog.SetProgress);
+                dialog.CancelRequested+=delegate{ cancellation.Cancel(); };
+                // The scan starts once the dialog is shown, and its end closes the dialog on the UI thread.
+                dialog.Shown+=delegate{ work=Task.Run(() => Scanner.Scan(choice.Root,(long)(mb*1048576),cancellation.Token,progress)); work.ContinueWith(delegate{ dialog.Close(); },TaskScheduler.FromCurrentSynchronizationContext()); };
+                dialog.ShowDialog(this);
+                ShowResult(work.Result);
+            }
+        }
+        internal void ShowResult(ScanResult result)
+        {
+            list.BeginUpdate(); list.Items.Clear();
+            foreach (FileEntry f in result.Files) list.Items.Add(new ListViewItem(new[]{ f.Path,(f.Size/1048576.0).ToString("0.0",CultureInfo.InvariantCulture),f.Modified.ToString("yyyy-MM-dd HH:mm"),FileClassifier.Type(f.Path),FileClassifier.Hint(f.Path)}));
+            list.EndUpdate();
+            status.Text=(result.Cancelled?"扫描已取消，以下为部分结果：":"扫描完成：")+"找到 "+result.Files.Count+" 个文件，跳过目录 "+result.SkippedDirectories+" 个、链接目录 "+result.SkippedReparseDirectories+" 个、文件 "+result.SkippedFiles+" 个";
+        }
+    }
+    internal static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles(); Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainForm());
         }
     }
 }
