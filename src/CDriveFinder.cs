@@ -100,19 +100,19 @@ namespace CDriveCleaner
             using (var title=new System.Drawing.Font("Microsoft YaHei UI",23f,System.Drawing.FontStyle.Bold))
             using (var regular=new System.Drawing.Font("Microsoft YaHei UI",9f))
             {
-                using (var tile=new System.Drawing.Drawing2D.GraphicsPath())
-                using (var shield=RoundedRectangle(new System.Drawing.Rectangle(26,26,103,103),24))
+                using (var drive=new System.Drawing.Drawing2D.GraphicsPath())
+                using (var tile=RoundedRectangle(new System.Drawing.Rectangle(26,26,103,103),24))
                 using (var tileBrush=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(224,240,255)))
                 using (var blue=new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.Rectangle(38,43,77,77),System.Drawing.Color.FromArgb(115,204,255),System.Drawing.Color.FromArgb(15,126,244),System.Drawing.Drawing2D.LinearGradientMode.Vertical))
                 using (var line=new System.Drawing.Pen(System.Drawing.Color.FromArgb(210,232,255),2f))
-                using (var pin=RoundedRectangle(new System.Drawing.Rectangle(43,99,67,16),8))
-                using (var check=new System.Drawing.SolidBrush(System.Drawing.Color.White))
+                using (var plate=RoundedRectangle(new System.Drawing.Rectangle(43,99,67,16),8))
+                using (var plateBrush=new System.Drawing.SolidBrush(System.Drawing.Color.White))
                 using (var accent=new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0,111,232)))
                 {
-                    g.FillPath(tileBrush,shield);
-                    tile.StartFigure(); tile.AddBezier(55,43,52,43,50,45,49,49); tile.AddLine(49,49,38,96); tile.AddBezier(38,96,35,108,41,119,52,119); tile.AddLine(52,119,101,119); tile.AddBezier(101,119,112,119,117,109,114,98); tile.AddLine(114,98,102,49); tile.AddBezier(102,49,101,45,98,43,94,43); tile.CloseFigure();
-                    g.FillPath(blue,tile); g.DrawPath(line,tile);
-                    g.FillPath(check,pin); g.FillEllipse(accent,91,104,6,6); g.FillEllipse(accent,101,104,6,6);
+                    g.FillPath(tileBrush,tile);
+                    drive.StartFigure(); drive.AddBezier(55,43,52,43,50,45,49,49); drive.AddLine(49,49,38,96); drive.AddBezier(38,96,35,108,41,119,52,119); drive.AddLine(52,119,101,119); drive.AddBezier(101,119,112,119,117,109,114,98); drive.AddLine(114,98,102,49); drive.AddBezier(102,49,101,45,98,43,94,43); drive.CloseFigure();
+                    g.FillPath(blue,drive); g.DrawPath(line,drive);
+                    g.FillPath(plateBrush,plate); g.FillEllipse(accent,91,104,6,6); g.FillEllipse(accent,101,104,6,6);
                 }
                 g.DrawString("C 盘大文件查找器",title,ink,150,35);
                 // Below 1250 pixels of width, the shorter subtitle is drawn.
