@@ -236,13 +236,12 @@ namespace CDriveCleaner
     }
     internal sealed class ScanDialog : Form
     {
-        readonly Label count,checkedLabel,directoryLabel,elapsedLabel,pathLabel,sizeLabel;
+        readonly Label countLabel,checkedLabel,directoryLabel,elapsedLabel,pathLabel,sizeLabel;
         readonly ToolTip pathTip = new ToolTip();
         readonly Button cancel;
         readonly ProgressBar activity;
         readonly System.Windows.Forms.Timer clock;
         readonly Stopwatch watch = new Stopwatch();
-        long checkedFiles;
         public event EventHandler CancelRequested;
         public ScanDialog(string driveName, decimal mb)
         {
@@ -251,7 +250,7 @@ namespace CDriveCleaner
             Controls.Add(new Label{ Text="全力扫描文件中，请等待......",Font=new System.Drawing.Font("Microsoft YaHei UI",12,System.Drawing.FontStyle.Bold),Location=new System.Drawing.Point(22,17),AutoSize=true});
             Controls.Add(new Label{ Text=driveName+" · 大于 "+mb+" MB",Location=new System.Drawing.Point(24,54),AutoSize=true});
             activity=new ProgressBar{ Location=new System.Drawing.Point(24,82),Size=new System.Drawing.Size(472,16),Style=ProgressBarStyle.Marquee,MarqueeAnimationSpeed=25}; Controls.Add(activity);
-            count=new Label{ Text="已找到 0 个文件",Location=new System.Drawing.Point(24,109),Size=new System.Drawing.Size(470,25)}; Controls.Add(count);
+            countLabel=new Label{ Text="已找到 0 个文件",Location=new System.Drawing.Point(24,109),Size=new System.Drawing.Size(470,25)}; Controls.Add(countLabel);
             checkedLabel=new Label{ Text="已检查 0 个文件",Location=new System.Drawing.Point(24,135),Size=new System.Drawing.Size(220,24)}; Controls.Add(checkedLabel);
             elapsedLabel=new Label{Text="用时 00:00:00",Location=new System.Drawing.Point(310,135),Size=new System.Drawing.Size(186,24)}; Controls.Add(elapsedLabel);
             directoryLabel=new Label{ Text="当前目录：等待扫描…",Location=new System.Drawing.Point(24,162),Size=new System.Drawing.Size(472,24),AutoEllipsis=true}; Controls.Add(directoryLabel);
@@ -268,7 +267,7 @@ namespace CDriveCleaner
         {
             // Reports can still arrive after the dialog has closed; they are dropped.
             if (IsDisposed) return;
-            count.Text="已找到 "+value.Count+" 个文件"; checkedFiles=value.Checked; checkedLabel.Text="已检查 "+checkedFiles.ToString("N0")+" 个文件"; directoryLabel.Text="当前目录："+value.CurrentDirectory; pathTip.SetToolTip(directoryLabel,value.CurrentDirectory);
+            countLabel.Text="已找到 "+value.Count+" 个文件"; checkedLabel.Text="已检查 "+value.Checked.ToString("N0")+" 个文件"; directoryLabel.Text="当前目录："+value.CurrentDirectory; pathTip.SetToolTip(directoryLabel,value.CurrentDirectory);
             // 1048576 is 2^20; for example, 1572864 bytes shows as "1.5 MB". The invariant culture
             // keeps a dot as the decimal separator.
             if(value.Path!=null){ pathLabel.Text="最近找到："+value.Path; pathTip.SetToolTip(pathLabel,value.Path); sizeLabel.Text="大小："+(value.Size/1048576.0).ToString("0.0",CultureInfo.InvariantCulture)+" MB"; }
